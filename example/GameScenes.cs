@@ -135,6 +135,14 @@ namespace Example
 
             LayOutGameplayFrame("AA.B", ".S.B", "CCC0");
 
+            LayOutMentor(0.5f);
+        }
+
+        /// <summary>
+        /// The mentor: its animated body, eyes kept upright and a hovering halo.
+        /// </summary>
+        public static MentorModel LayOutMentor(float isReadyDelay)
+        {
             GameObject mentor = Make("Mentor", null, 1f, -1f);
             GameObject body = Make("Mentor Body", mentor);
             body.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController(
@@ -145,8 +153,8 @@ namespace Example
                 Clip("mentor_move_to_tutorial_pos", 0.5f, "MoveToTutorialPositionFinished"));
             Make("Mentor Eyes", body).AddComponent<CompensateOrientationOverTime>();
             Make("Mentor Halo", body).AddComponent<MentorHoverBehaviour>();
-            mentor.AddComponent<MentorModel>()
-                .Set("_isReadyDelay", 0.5f)
+            return mentor.AddComponent<MentorModel>()
+                .Set("_isReadyDelay", isReadyDelay)
                 .Set("_mentorAnimationHandler", body.AddComponent<MentorAnimationHandler>());
         }
 

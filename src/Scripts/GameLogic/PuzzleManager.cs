@@ -41,12 +41,24 @@ namespace Assets.Game.Scripts.GameLogic
         public IReadOnlyList<IEntityStateSnapshot> EntityState { get; private set; }
 
         /// <summary>
-        /// Loads on the next frame, once every part of the frame has started. A saved entity state
-        /// is restored while Loading, after PuzzleLoaded.
+        /// A saved entity state is restored while Loading, after PuzzleLoaded.
         /// </summary>
         public void Load(Puzzle puzzle, IReadOnlyList<IEntityStateSnapshot> entityState = null)
         {
-            StartCoroutine(LoadPuzzle(puzzle, entityState));
+            Unload();
+            EntityState = entityState;
+            PlayableState = PuzzlePlayableState.Loading;
+            BeforeLoadPuzzle();
+
+            _loadedPuzzle = puzzle;
+            PuzzleLoaded(puzzle);
+            if (EntityState != null)
+            {
+                RestoreEntityState(EntityState);
+                EntityState = null;
+            }
+
+            PlayableState = PuzzlePlayableState.Ready;
         }
 
         public void Unload()
@@ -95,28 +107,18 @@ namespace Assets.Game.Scripts.GameLogic
         {
             if (_puzzle != null)
             {
-                Load(_puzzle);
+                StartCoroutine(LoadScenePuzzle());
             }
         }
 
-        private IEnumerator LoadPuzzle(Puzzle puzzle, IReadOnlyList<IEntityStateSnapshot> entityState)
+        /// <summary>
+        /// Waits a frame, so that every part of the frame has started and takes part in the load.
+        /// </summary>
+        private IEnumerator LoadScenePuzzle()
         {
             yield return null;
 
-            Unload();
-            EntityState = entityState;
-            PlayableState = PuzzlePlayableState.Loading;
-            BeforeLoadPuzzle();
-
-            _loadedPuzzle = puzzle;
-            PuzzleLoaded(puzzle);
-            if (EntityState != null)
-            {
-                RestoreEntityState(EntityState);
-                EntityState = null;
-            }
-
-            PlayableState = PuzzlePlayableState.Ready;
+            Load(_puzzle);
         }
     }
 }
