@@ -43,8 +43,9 @@ namespace Example
                 ("mentor at the tutorial position", () => MentorModel.ActiveMentorModel?.AtTheTutorialPosition),
                 ("puzzle", () => GameplayFrame.Instance == null ? null : GameplayFrame.Instance.PuzzleManager.PlayableState + Clusters()),
                 ("charge effect ring end scale", () => Find<ChargeEffect>()?.RingEndScale.ToString("F1")),
-                ("stars shown", () => Find<LoadingScreen>()?.transform.GetChild(0).GetComponentsInChildren<SpriteRenderer>().Count(s => s.transform.localScale.x > 0f)),
-                ("light burst glare", () => Find<LoadingScreen>()?.transform.Cast().FirstOrDefault(t => t.name == "Glare")?.gameObject.activeSelf),
+                ("stars shown", () => Child(Find<LoadingScreen>(), "Stars")?.GetComponentsInChildren<SpriteRenderer>().Count(s => s.transform.localScale.x > 0f)),
+                ("stars spread out", () => Child(Find<LoadingScreen>(), "Stars Spread Out")?.gameObject.activeSelf),
+                ("light burst glare", () => Child(Find<LoadingScreen>(), "Glare")?.gameObject.activeSelf),
                 ("circle blend", () => Find<CircleBlend>() != null ? "revealing" : null),
                 ("loading screen position", () => Find<LoadingScreen>()?.transform.position),
                 ("loading scene loaded", () => SceneManager.GetSceneByBuildIndex((int)Scenes.LoadingScreen).isLoaded)
@@ -83,12 +84,6 @@ namespace Example
                 .Select(g => "{" + string.Join(" ", g.Select(b => b.name)) + "}"));
         }
 
-        private static IEnumerable<Transform> Cast(this Transform transform)
-        {
-            for (int i = 0; i < transform.childCount; i++)
-            {
-                yield return transform.GetChild(i);
-            }
-        }
+        private static Transform Child(Component parent, string name) => parent?.GetComponentsInChildren<Transform>(true).FirstOrDefault(t => t.name == name);
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's audio (AudioClip, AudioSource); not Unity's code. There is no
-// sound device: a source keeps what it was told to play.
+// sound device: a source keeps the clip it plays, and a one-shot leaves no trace.
 namespace UnityEngine
 {
     public sealed class AudioClip : Object

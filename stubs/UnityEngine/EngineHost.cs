@@ -69,7 +69,6 @@ namespace UnityEngine
             Time.frameCount++;
             Time.deltaTime = deltaTime;
             Time.time += deltaTime;
-            InFrame = true;
 
             SceneManager.Advance();
             while (PendingStart.Count > 0)
@@ -99,7 +98,6 @@ namespace UnityEngine
             SendToRunning("LateUpdate");
             ResumeCoroutines(true);
 
-            InFrame = false;
             while (DestroyQueue.Count > 0)
             {
                 Object obj = DestroyQueue[0];
@@ -162,8 +160,6 @@ namespace UnityEngine
         }
 
         public static void AddScene(int sceneBuildIndex, Action layout) => SceneManager.Layouts[sceneBuildIndex] = layout;
-
-        internal static bool InFrame { get; private set; }
 
         internal static int Created(GameObject gameObject)
         {

@@ -206,8 +206,6 @@ namespace UnityEngine
             }
         }
 
-        public bool isActiveAndEnabled => Running;
-
         internal virtual void Awaken()
         {
         }
@@ -253,7 +251,7 @@ namespace UnityEngine
             }
         }
 
-        public void StopAllCoroutines() => EngineHost.StopCoroutines(this);
+        internal void StopAllCoroutines() => EngineHost.StopCoroutines(this);
 
         internal override void Awaken() => EngineHost.Send(this, "Awake");
 
