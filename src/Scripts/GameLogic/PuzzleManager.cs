@@ -21,7 +21,7 @@ namespace Assets.Game.Scripts.GameLogic
         }
 
         /// <summary>
-        /// The puzzle laid out in the scene, loaded on Start.
+        /// The puzzle laid out in the scene, loaded once the frame has started.
         /// </summary>
         [SerializeField] private Puzzle _puzzle;
 
