@@ -221,14 +221,12 @@ namespace Game.Tests
             Battle("A");
             GameObject model = Lay(() =>
             {
-                GameObject root = GameScenes.Make("Model", Block(0, 0).gameObject, active: false);
+                GameObject root = GameScenes.Make("Model", Block(0, 0).gameObject);
                 GameScenes.MakeSprite("Back", root);
                 GameScenes.MakeSprite("Front", root).sortingOrder = 5;
                 root.AddComponent<MultipleModelLayerSorting>().Set("_setup", ScriptableObject.CreateInstance<DecoGrassTileSetup>());
                 return root;
             });
-
-            model.SetActive(true);
 
             Assert.Equal(new[] { 80, 85 }, model.GetComponentsInChildren<SpriteRenderer>().Select(r => r.sortingOrder));
         }

@@ -52,7 +52,8 @@ namespace UnityEngine
 
             foreach (GameObject gameObject in spawned)
             {
-                if (gameObject.transform.parent == null)
+                Transform parent = gameObject.transform.parent;
+                if (parent == null || !spawned.Contains(parent.gameObject))
                 {
                     Refresh(gameObject);
                 }
