@@ -153,8 +153,13 @@ namespace Game.Tests
             camera.orthographicSize = 6f;
             Frames(1);
 
-            Assert.Equal(new Vector3(6f, -2f, 0f), mentor.transform.position);
+            Assert.Equal(new Vector3(4f, -2f, 0f), mentor.transform.position);
             Assert.Equal(new Vector3(2f, 2f, 1f), mentor.transform.localScale);
+
+            camera.orthographicSize = 3f;
+            Frames(1);
+            Assert.Equal(new Vector3(3f, -1f, 0f), mentor.transform.position);
+            Assert.Equal(new Vector3(1f, 1f, 1f), mentor.transform.localScale);
         }
 
         [Fact]

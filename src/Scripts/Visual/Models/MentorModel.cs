@@ -167,7 +167,8 @@ namespace Assets.Game.Scripts.Visual.Models
 
             while ( true )
             {
-                if ( Math.Abs( orthographicSize - mainCam.orthographicSize ) > 0.0001f )
+                bool zoomed = Math.Abs( orthographicSize - mainCam.orthographicSize ) > 0.0001f;
+                if ( zoomed )
                 {
                     scale = _initialScale * ( mainCam.orthographicSize / initOrthographicSize );
                     // Z scale stays 1 so zoom only stretches the sprite in the plane.
@@ -178,12 +179,12 @@ namespace Assets.Game.Scripts.Visual.Models
 
                 newPos = mainCam.transform.position;
                 newPos.z = 0f;
-                if ( camPos != newPos )
+                if ( zoomed || camPos != newPos )
                 {
                     float multiplier = mainCam.orthographicSize / initOrthographicSize;
-                    // Offset and camera position are scaled together, e.g. initial (1, 0) with the
-                    // camera at (2, 0) and size 6 gives (6, 0).
-                    transform.position = ( _initialPosition + newPos ) * multiplier;
+                    // Only the offset is scaled, e.g. initial (1, 0) with the camera at (2, 0) and
+                    // size 6 gives (4, 0).
+                    transform.position = newPos + _initialPosition * multiplier;
                     camPos = newPos;
                 }
 
