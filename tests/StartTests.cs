@@ -171,6 +171,12 @@ namespace Game.Tests
             Near(1f + 0.5f * MathF.Cos(0.5f), halo.transform.localPosition.x);
             Frames(1, 0.5f);
             Near(1f + MathF.Sin(1f), halo.transform.localPosition.y);
+
+            // Turned off and on again away from its centre, it eases out from the same centre.
+            halo.gameObject.SetActive(false);
+            halo.gameObject.SetActive(true);
+            Frames(1, 0.5f);
+            Near(1f + 0.5f * MathF.Cos(1.5f), halo.transform.localPosition.x);
         }
 
         [Fact]

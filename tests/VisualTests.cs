@@ -69,6 +69,16 @@ namespace Game.Tests
             Frames(1);
             Assert.True(second == null);
             Assert.Same(manager, BackgroundPatternManager.Instance);
+
+            // With no manager left, Instance makes one that tiles a renderer of its own.
+            Object.Destroy(manager.gameObject);
+            Frames(1);
+            BackgroundPatternManager made = BackgroundPatternManager.Instance;
+            BackgroundPatternSetup shifting = Preset(Red, gradient);
+            made.Apply(shifting);
+            Frames(30);
+            SpriteRenderer own = made.GetComponent<SpriteRenderer>();
+            Assert.Equal((SpriteDrawMode.Tiled, 20f, 8f, shifting.Sprite), (own.drawMode, own.size.x, own.size.y, own.sprite));
         }
 
         [Fact]

@@ -442,10 +442,10 @@ namespace Assets.Game.Scripts.GameLogic
                 }
 
                 // Clearing the pools first detaches every entity, so the rebuild starts from a
-                // clean state.
+                // clean state. Clearing live clusters is a change even when nothing is rebuilt.
+                bool wasChanged = _clusterManager._clusters.Count > 0;
                 _clusterManager.Clear();
 
-                bool wasChanged = false;
                 if (_clustersSnapshot.Entities.Count > 0)
                 {
                     _clusterManager._clusters.RestoreFromSnapshot(_clustersSnapshot, (cluster, entities, from, to) =>
@@ -729,6 +729,7 @@ namespace Assets.Game.Scripts.GameLogic
             
             for (int i = 0; i < _superClusters.Count; i++)
             {
+                int count = _superClusters.Count;
                 SuperCluster superCluster = _superClusters.AtIndex(i);
                 for (int j = 0; j < superCluster.Origins.Count; j++)
                 {
@@ -737,6 +738,13 @@ namespace Assets.Game.Scripts.GameLogic
                     UpdateSuperCluster(origin, origin.Cell.Down);
                     UpdateSuperCluster(origin, origin.Cell.Right);
                     UpdateSuperCluster(origin, origin.Cell.Left);
+                }
+
+                // A merge moves the last supercluster into the freed slot, which may be one already
+                // visited, so the check starts over.
+                if (_superClusters.Count < count)
+                {
+                    i = -1;
                 }
             }
 
@@ -853,10 +861,12 @@ namespace Assets.Game.Scripts.GameLogic
             while (_buffer0.Count > 0 && retry > 0)
             {
                 IClusterable entity = _buffer0[0];
-                // When this fails, retry is not decreased and _buffer0 is unchanged, so the loop
-                // does not end on its own.
+                // When this fails, the survivor is left on its own and its pass is used up, so the
+                // loop moves on to the next one.
                 if (!_gridAccessor.CreateCluster(entity, _buffer0, _buffer1) || _buffer1.Count == 0)
                 {
+                    _buffer0.Remove(entity);
+                    retry--;
                     continue;
                 }
 

@@ -54,7 +54,7 @@ namespace Assets.Game.Scripts.Visual {
                     return null;
                 }
                 // If no instance exists one is created on a new empty GameObject; its serialized
-                // references are then unset, so Init must cope with that.
+                // references are then unset, so Init gives it a sprite renderer of its own.
                 return _instance != null ?
                     _instance :
                     (_instance = new GameObject (nameof (BackgroundPatternManager))
@@ -143,6 +143,10 @@ namespace Assets.Game.Scripts.Visual {
 
             _propertyBlock = new MaterialPropertyBlock ();
 
+            if (_spriteRenderer == null) {
+                _spriteRenderer = gameObject.AddComponent<SpriteRenderer> ();
+            }
+
             Apply (_default);
 
             _spriteRenderer.gameObject.SetActiveSafe (true);
@@ -187,9 +191,11 @@ namespace Assets.Game.Scripts.Visual {
                 _propertyBlock.SetColor (_backgroundColorId, color);
                 _spriteRenderer.SetPropertyBlock (_propertyBlock);
 
-                // The shared shadow material and the optional puzzle shadow material receive the
-                // same colour so all layers stay in sync.
-                _backgroundWithShadow.SetColor (_backgroundColorId, color);
+                // The shared shadow material, when set, and the optional puzzle shadow material
+                // receive the same colour so all layers stay in sync.
+                if (_backgroundWithShadow != null) {
+                    _backgroundWithShadow.SetColor (_backgroundColorId, color);
+                }
 
                 if (_puzzleShadowMaterial != null) {
                     _puzzleShadowMaterial.SetColor (_backgroundColorId, color);
@@ -201,7 +207,9 @@ namespace Assets.Game.Scripts.Visual {
                 _propertyBlock.SetColor (_patternColorId, color);
                 _spriteRenderer.SetPropertyBlock (_propertyBlock);
 
-                _backgroundWithShadow.SetColor (_patternColorId, color);
+                if (_backgroundWithShadow != null) {
+                    _backgroundWithShadow.SetColor (_patternColorId, color);
+                }
 
                 if (_puzzleShadowMaterial != null) {
                     _puzzleShadowMaterial.SetColor (_patternColorId, color);

@@ -17,6 +17,8 @@ namespace Assets.Game.Scripts.Visual
         private void OnDisable()
         {
             _blendTime = 0f;
+            // Back to the hover centre, so the next OnEnable takes the same centre again.
+            transform.localPosition = _offset;
         }
 
         private void OnEnable()

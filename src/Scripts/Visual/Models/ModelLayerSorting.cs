@@ -38,8 +38,9 @@ namespace Assets.Game.Scripts.Visual.Models
 
         private void OnDisable()
         {
-            // Must match OnEnable's checks so the handler is removed only when it was added.
-            if ( _setup == null || _cellEntity?.Cell == null )
+            // The handler is removed only when OnEnable added it, even if the cell has become unset
+            // since.
+            if ( !_initialized )
             {
                 return;
             }

@@ -38,7 +38,9 @@ namespace Assets.Game.Scripts.Visual.Models
 
         private void OnDisable()
         {
-            if ( _setup == null || _cellEntity?.Cell == null )
+            // The cell is not checked: it can become unset after OnEnable added the handler, and
+            // removing a handler that was never added does nothing.
+            if ( _setup == null || _cellEntity == null )
             {
                 return;
             }

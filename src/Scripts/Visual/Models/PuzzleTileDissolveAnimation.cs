@@ -168,6 +168,12 @@ namespace Assets.Game.Scripts.Visual.Models
 
             onDone?.Invoke();
 
+            // A callback that replayed this animation keeps the object for the new run.
+            if ( _coroutine != null )
+            {
+                yield break;
+            }
+
             // Pooled instances go back to the pool; otherwise the object is simply deactivated.
             if ( _storable == null )
             {
