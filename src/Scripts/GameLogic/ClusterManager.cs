@@ -18,32 +18,32 @@ namespace Assets.Game.Scripts.GameLogic
         /// with the last live slot, so indices of other items can change after a removal. Add does
         /// not check capacity: going past the pool size throws.
         /// </summary>
-        private struct ArrayCollection<T0, T1> where T0 : IClearableCollection<T1>, new()
+        private struct ArrayCollection<TItem, TEntity> where TItem : IClearableCollection<TEntity>, new()
         {
-            private T0[] _items;
+            private TItem[] _items;
             private int _lastAdded;
 
             public ArrayCollection(int capacity)
             {
-                _items = new T0[capacity];
+                _items = new TItem[capacity];
                 for (int i = 0; i < capacity; i++)
                 {
-                    _items[i] = new T0();
+                    _items[i] = new TItem();
                 }
                 _lastAdded = -1;
             }
 
             public int Count => _lastAdded + 1;
 
-            public T0 Add()
+            public TItem Add()
             {
                 _lastAdded += 1;
-                T0 result = _items[_lastAdded];
+                TItem result = _items[_lastAdded];
                 result.Clear();
                 return result;
             }
 
-            public void Remove(T0 item)
+            public void Remove(TItem item)
             {
                 for (int i = 0; i <= _lastAdded; i++)
                 {
@@ -81,7 +81,7 @@ namespace Assets.Game.Scripts.GameLogic
             /// Flattens all live items into a single list. Ranges holds the end index of each item.
             /// For example, items of 2 and 3 entities give Entities of length 5 and Ranges [2, 5].
             /// </summary>
-            public void CreateSnapshot(ArrayCollectionSnapshot<T1> snapshot)
+            public void CreateSnapshot(ArrayCollectionSnapshot<TEntity> snapshot)
             {
                 if (snapshot.Entities.Count > 0)
                 {
@@ -102,7 +102,7 @@ namespace Assets.Game.Scripts.GameLogic
             /// Each range [from, to) is rebuilt into a newly taken slot, so clusters keep their
             /// order from the snapshot. That order is what the supercluster indices rely on.
             /// </summary>
-            public void RestoreFromSnapshot(ArrayCollectionSnapshot<T1> snapshot, Action<T0, List<T1>, int, int> build)
+            public void RestoreFromSnapshot(ArrayCollectionSnapshot<TEntity> snapshot, Action<TItem, List<TEntity>, int, int> build)
             {
                 Clear();
                 int from = 0;
@@ -118,7 +118,7 @@ namespace Assets.Game.Scripts.GameLogic
                 _lastAdded = snapshot.LastAdded;
             }
 
-            public T0 AtIndex(int idx)
+            public TItem AtIndex(int idx)
             {
                 if (idx < 0 || idx > _lastAdded)
                 {
@@ -128,7 +128,7 @@ namespace Assets.Game.Scripts.GameLogic
                 return _items[idx];
             }
 
-            public int IndexOf(T0 item)
+            public int IndexOf(TItem item)
             {
                 for (int i = 0; i <= _lastAdded; i++)
                 {
@@ -141,12 +141,12 @@ namespace Assets.Game.Scripts.GameLogic
                 return -1;
             }
 
-            public T0 Find(T1 element)
+            public TItem Find(TEntity element)
             {
                 for (int i = 0; i <= _lastAdded; i++)
                 {
-                    T0 item = _items[i];
-                    IReadOnlyList<T1> entities = item.Entities;
+                    TItem item = _items[i];
+                    IReadOnlyList<TEntity> entities = item.Entities;
                     for (int j = 0; j < entities.Count; j++)
                     {
                         if (Equals(entities[j], element))
@@ -164,15 +164,15 @@ namespace Assets.Game.Scripts.GameLogic
         /// Flat storage of pool contents used for undo. LastAdded is the saved live count minus
         /// one.
         /// </summary>
-        private class ArrayCollectionSnapshot<T1>
+        private class ArrayCollectionSnapshot<TEntity>
         {
-            public List<T1> Entities;
+            public List<TEntity> Entities;
             public List<int> Ranges;
             public int LastAdded;
 
             public ArrayCollectionSnapshot(int capacity)
             {
-                Entities = new List<T1>(capacity);
+                Entities = new List<TEntity>(capacity);
                 Ranges = new List<int>(capacity / 2);
                 LastAdded = -1;
             }
