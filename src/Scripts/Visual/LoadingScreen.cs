@@ -391,7 +391,7 @@ namespace Assets.Game.Scripts.Visual
 
             _lightRing.transform.localScale = new Vector3(0.75f, 0.75f, 1f);
             _lightRing.gameObject.SetActiveSafe(true);
-            Color lightRingSize = new Color(1f, 1f, 1f, 1f);
+            Color lightRingColor = new Color(1f, 1f, 1f, 1f);
 
             // The loading scene unloads itself once the circle blend has revealed the level.
             _circleBlend.ShowScene(delegate { SceneManager.UnloadSceneAsync((int)Scenes.LoadingScreen); });
@@ -413,8 +413,8 @@ namespace Assets.Game.Scripts.Visual
                 float scale = Mathf.Lerp(0.75f, 5, progress);
                 _lightRing.transform.localScale = new Vector3(scale, scale, 1f);
 
-                lightRingSize.a = 1 - progress;
-                _lightRing.color = lightRingSize;
+                lightRingColor.a = 1 - progress;
+                _lightRing.color = lightRingColor;
 
                 yield return new WaitForEndOfFrame();
             }
@@ -461,9 +461,9 @@ namespace Assets.Game.Scripts.Visual
                 {
                     progress = 1f;
                 }
-                float opacity = progress * progress;
+                float squaredProgress = progress * progress;
                 // Squared progress makes the stars fall into the centre faster and faster.
-                var radius = new Vector3(0f, Mathf.Lerp(1.2f, 0f, opacity), 0f);
+                var radius = new Vector3(0f, Mathf.Lerp(1.2f, 0f, squaredProgress), 0f);
 
                 for (int i = 0; i < _stars.Length; i++)
                 {
